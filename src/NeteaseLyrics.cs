@@ -1,11 +1,41 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 
 namespace MusicBeePlugin {
+    public partial class Plugin {
+        const string providerName = "Netease Cloud Music";
+
+        public PluginInfo Initialise(IntPtr apiInterfacePtr) {
+            return new PluginInfo { Name = "Netease Lyrics", Type = PluginType.LyricsRetrieval };
+        }
+
+        public string[] GetProviders() {
+            return new[] { providerName };
+        }
+
+        public string RetrieveLyrics(string sourceFileUrl, string artist, string trackTitle, string album, bool synchronisedPreferred, string provider) {
+            if (provider != providerName) return null;
+            var search = Get<SearchResult>("/search/get?type=1&s=" + Uri.EscapeDataString(trackTitle + " " + artist));
+            if (search.code != 200 || search.result.songCount <= 0) return null;
+            var song = search.result.songs.FirstOrDefault(s => string.Equals(s.name, trackTitle, StringComparison.OrdinalIgnoreCase));
+            if (song == null) return null;
+            var lyrics = Get<LyricResult>("/song/lyric?lv=-1&tv=-1&id=" + song.id);
+            if (lyrics.code != 200 || lyrics.lrc == null) return null;
+            return string.IsNullOrEmpty(lyrics.tlyric?.lyric) ? lyrics.lrc.lyric : LyricProcessor.InjectTranslation(lyrics.lrc.lyric, lyrics.tlyric.lyric);
+        }
+
+        static T Get<T>(string path) {
+            var url = (Environment.GetEnvironmentVariable("NETEASE_API") ?? "http://music.163.com/api") + path;
+            return JsonConvert.DeserializeObject<T>(new WebClient { Encoding = Encoding.UTF8 }.DownloadString(url));
+        }
+    }
+
     class SearchResult {
         public SearchResultResult result;
         public int code;
