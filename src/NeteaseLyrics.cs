@@ -95,7 +95,7 @@ namespace MusicBeePlugin {
                 .Where((match) => match.Groups.Count >= 3)
                 .Select(match => new { match, content = match.Groups[3].Value })
                 .SelectMany(e =>
-                    e.match.Groups[1].Captures.Cast<Capture>()
+                    e.match.Groups[2].Captures.Cast<Capture>()
                         .Select((capture) => new LyricEntry(capture.Value, e.content))
                 )
                 .ToList();

@@ -7,7 +7,7 @@ using Xunit;
 public class PluginTests {
     [Fact]
     public void RetrievesLyricsWithTranslationsJoined() {
-        File.WriteAllText("Band - Song.lrc", "[ar:Band]\n[00:01]Hi\n[00:02]World\n[00:03]Bye");
+        File.WriteAllText("Band - Song.lrc", "[ar:Band]\n[00:01][00:03]Hi\n[00:02]World");
         File.WriteAllText("Band - Song.tlrc", "[00:01]Salut\n[00:01]Allo\n[00:03]Adieu");
         File.WriteAllText("Band - Love Song.lrc", "[00:01]Love\n");
         var server = Process.Start("python3", "../../../../stubs/netease.py . 18765");
@@ -18,7 +18,7 @@ public class PluginTests {
             Assert.Equal(Plugin.PluginType.LyricsRetrieval, plugin.Initialise(IntPtr.Zero).Type);
             var provider = plugin.GetProviders()[0];
             Func<string, string, string> retrieve = (title, name) => plugin.RetrieveLyrics(null, "Band", title, null, true, name);
-            Assert.Equal("[00:01]Hi/Salut\n[00:02]World\n[00:03]Bye/Adieu", retrieve("song", provider));
+            Assert.Equal("[00:01]Hi/Salut\n[00:03]Hi/Adieu\n[00:02]World", retrieve("song", provider));
             Assert.Equal("[00:01]Love\n", retrieve("Love Song", provider));
             Assert.Null(retrieve("Missing", provider));
             Assert.Null(retrieve("Song", "Other"));
